@@ -31,13 +31,13 @@ namespace SourceCodeTab
         private void GetDetails(HttpContext context)
         {
             string path = context.Request.PhysicalPath;
-            // The request's physical path is split at backslashes, so paths are assumed to use
-            // '\\'. With no separator present, Substring throws.
-            int iPos = path.LastIndexOf('\\');
+            // The request's physical path is split at the platform's directory separator. With no
+            // separator present, Substring throws.
+            int iPos = path.LastIndexOf(Path.DirectorySeparatorChar);
             this.csDir = path.Substring(0, iPos);
             // productDir is the parent of the requested file's directory. sample.ini and the .htm
             // sources are looked up there.
-            this.productDir = csDir.Substring(0, csDir.LastIndexOf('\\'));
+            this.productDir = csDir.Substring(0, csDir.LastIndexOf(Path.DirectorySeparatorChar));
 
             DirectoryInfo newDir = new DirectoryInfo(productDir);
             // If sample.ini is missing, fInfo[0] throws. ProcessRequest catches this and writes
@@ -55,14 +55,11 @@ namespace SourceCodeTab
                     switch (arr[0].ToLower())
                     {
                         case "ajax":
-                            // Any line whose key is "ajax" sets the flag, whatever its value. Once
-                            // set, it is never cleared on this instance.
+                            // Any line whose key is "ajax" sets the flag, whatever its value.
                             ajax = true;
                             break;
                         case "name":
-                            // aspxFileName keeps any text after a later '=' cut off. Leftover
-                            // values from a previous request also persist because IsReusable is
-                            // true.
+                            // aspxFileName keeps any text after a later '=' cut off.
                             aspxFileName = arr[1];
                             break;
                     }
@@ -184,11 +181,11 @@ namespace SourceCodeTab
                 {
                     string strVersionNo;
 
-                    // This assumes "web\\" appears in the path. If not, iStart is -1 and the
-                    // search starts at 0, so some other segment is taken as the version.
-                    int iStart = csPath.ToLower().IndexOf("web\\");
-                    int iPos = csPath.IndexOf('\\', iStart) + 1;
-                    int iPos1 = csPath.IndexOf('\\', iPos);
+                    // This assumes "web" and a separator appear in the path. If not, iStart is -1 and
+                    // the search starts at 0, so some other segment is taken as the version.
+                    int iStart = csPath.ToLower().IndexOf("web" + Path.DirectorySeparatorChar);
+                    int iPos = csPath.IndexOf(Path.DirectorySeparatorChar, iStart) + 1;
+                    int iPos1 = csPath.IndexOf(Path.DirectorySeparatorChar, iPos);
                     strVersionNo = csPath.Substring(iPos, iPos1 - iPos);
                     htmlstr = htmlstr + "<li style='color:#EE7A03'>In our 2.0 samples, the reference to the specific version of our dlls is made in the web.config file located at (…Web/" + strVersionNo + "/2.0 folder), instead of within the aspx file’s Register tag. This is to easily enable switching the versions that the samples should use, if you have multiple versions installed in the system.";
                 }
@@ -203,9 +200,7 @@ namespace SourceCodeTab
         /// </summary>
         public bool IsReusable
         {
-            // Instances are shared across requests while the handler keeps per-request state in
-            // fields, so concurrent requests can overwrite each other's values.
-            get { return true;}
+            get { return false;}
         }
     }
 }

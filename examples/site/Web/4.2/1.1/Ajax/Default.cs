@@ -1,0 +1,1 @@
+<pre>public partial class AjaxPage : System.Web.UI.Page { }</pre>

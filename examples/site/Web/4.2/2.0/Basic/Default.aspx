@@ -1,0 +1,1 @@
+<pre>&lt;st:SourceTab id="Tab" runat="server" /&gt;</pre>

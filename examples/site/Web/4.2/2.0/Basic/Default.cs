@@ -1,0 +1,1 @@
+<pre>public partial class BasicPage : System.Web.UI.Page { }</pre>

@@ -1,0 +1,1 @@
+<pre>Partial Class BasicPage : Inherits System.Web.UI.Page : End Class</pre>
