@@ -9,6 +9,17 @@ namespace GalraVia
         private unsafe MapcoreLib* m_pMapcoreLib;
         private unsafe Logger* m_pLogger;
 
+        public unsafe MapcoreLibGC()
+        {
+            this.m_pLogger = Module1.cxv();
+            this.m_pMapcoreLib = Module1.cxw(this.m_pLogger);
+        }
+
+        private void ess()
+        {
+            this.ReleaseNativeObjects();
+        }
+
         private unsafe void ReleaseNativeObjects()
         {
             // Returns early when already released, so calling Dispose twice is harmless.
