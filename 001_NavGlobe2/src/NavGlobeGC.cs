@@ -98,6 +98,27 @@ namespace NavGlobe2
 
         }
 
+        /// Keeps the logger, starts GDI+, creates the native globe on the window handle and
+        /// hands the control's input events to the handlers below.
+        private unsafe void Create(IntPtr handle, NavGlobe.ProjectionType type, NavGlobe.Logger* logger)
+        {
+            this.logger = logger;
+            Gdiplus.GdiplusStartup(out Gdiplus.gdiplusToken);
+            globe = NavGlobe.global_Create(handle, type, logger);
+
+            theCanvas.MouseDown += theCanvas_MouseDown;
+            theCanvas.MouseMove += theCanvas_MouseMove;
+            theCanvas.MouseUp += theCanvas_MouseUp;
+            theCanvas.MouseWheel += theCanvas_MouseWheel;
+            theCanvas.MouseEnter += theCanvas_MouseEnter;
+            theCanvas.MouseLeave += theCanvas_MouseLeave;
+            theCanvas.MouseHover += theCanvas_MouseHover;
+            theCanvas.GotFocus += theCanvas_GotFocus;
+            theCanvas.LostFocus += theCanvas_LostFocus;
+            theCanvas.KeyDown += theCanvas_KeyDown;
+            theCanvas.KeyUp += theCanvas_KeyUp;
+        }
+
         private void Destroy()
         {
             this.ReleaseNative();
@@ -131,9 +152,8 @@ namespace NavGlobe2
         /// Set the texture path, and load relevant texture
         public unsafe void SetTexturePath(string texturePath)
         {
-            // The string is copied into unmanaged memory that is never freed here; the pointer is
-            // cut to 32 bits, so this only holds in a 32-bit process.
-            int dd = (int)System.Runtime.InteropServices.Marshal.StringToHGlobalUni(texturePath);
+            // The string is copied into unmanaged memory that is never freed here.
+            IntPtr dd = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(texturePath);
 
             NavGlobe.global_SetTexturePath(globe, (char*)dd);
         }
@@ -427,6 +447,28 @@ namespace NavGlobe2
             NavGlobe.global_RenderCircleDirect(globe, ptLL.X, ptLL.Y, iRadius, iSteps);
         }
 
+        /// Render a block of text lines at an XY (bXY) or longitude/latitude position, once
+        /// (bDirect) or kept and drawn on every paint; bkBrush, where given, fills behind it.
+        private unsafe void RenderText(int x, int y, Font font, Brush brush, Brush bkBrush, string[] text, bool bXY, bool bDirect)
+        {
+            NavGlobe.global_RenderText(globe, x, y, font, brush, bkBrush, text, bXY, bDirect);
+        }
+
+        private void RenderText(int x, int y, Font font, Brush brush, string[] text, bool bXY, bool bDirect)
+        {
+            RenderText(x, y, font, brush, null, text, bXY, bDirect);
+        }
+
+        private void RenderText(int x, int y, Font font, Brush brush, Brush bkBrush, string text, bool bXY, bool bDirect)
+        {
+            RenderText(x, y, font, brush, bkBrush, new string[] { text }, bXY, bDirect);
+        }
+
+        private void RenderText(int x, int y, Font font, Brush brush, string text, bool bXY, bool bDirect)
+        {
+            RenderText(x, y, font, brush, null, new string[] { text }, bXY, bDirect);
+        }
+
         /// Render text on the specified x and y position string[] version. <br>
         public void RenderTextXY(int x, int y, Font font, Brush brush, string[] text)
         {
@@ -712,9 +754,8 @@ namespace NavGlobe2
             }
             set
             {
-                // Same conversion as SetTexturePath: unmanaged copy of the string, pointer cut to
-                // 32 bits.
-                int dd = (int)System.Runtime.InteropServices.Marshal.StringToHGlobalUni(value);
+                // Same conversion as SetTexturePath: unmanaged copy of the string.
+                IntPtr dd = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(value);
                 NavGlobe.global_SetTexturePath(globe, (char*)dd);
             }
         }
