@@ -76,13 +76,18 @@ namespace GalraVia
             dkr(m);
             dks(m);
             var e = Of(m);
+            ReleaseSurface(e);
+            engines.Remove((IntPtr)m);
+            Marshal.FreeHGlobal((IntPtr)m);
+        }
+
+        static void ReleaseSurface(Engine e)
+        {
             if (e.surface != null)
             {
                 e.surfaceHandle.Free();
                 e.surface.Dispose();
             }
-            engines.Remove((IntPtr)m);
-            Marshal.FreeHGlobal((IntPtr)m);
         }
 
         public static void cxz(Logger* logger, uint flags) => Marshal.FreeHGlobal((IntPtr)logger);
@@ -113,11 +118,7 @@ namespace GalraVia
         public static void djv(MapcoreLib* m, int width, int height)
         {
             var e = Of(m);
-            if (e.surface != null)
-            {
-                e.surfaceHandle.Free();
-                e.surface.Dispose();
-            }
+            ReleaseSurface(e);
             m->width = width;
             m->height = height;
             e.surface = new Bitmap(width, height);

@@ -461,9 +461,12 @@ namespace NavGlobe2
                 foreach (IntPtr p in VisibleObjects(g, (Layer*)layer))
                 {
                     var obj = (GeoObject*)p;
-                    if (ToXY(g, obj->longi / 1e6, obj->lati / 1e6, 0, out double ox, out double oy) && Math.Sqrt((ox - x) * (ox - x) + (oy - y) * (oy - y)) <= best)
+                    if (!ToXY(g, obj->longi / 1e6, obj->lati / 1e6, 0, out double ox, out double oy))
+                        continue;
+                    double distance = Math.Sqrt((ox - x) * (ox - x) + (oy - y) * (oy - y));
+                    if (distance <= best)
                     {
-                        best = Math.Sqrt((ox - x) * (ox - x) + (oy - y) * (oy - y));
+                        best = distance;
                         found = obj;
                     }
                 }
