@@ -103,9 +103,10 @@ namespace Tests
             Assert.Equal(5, globe.XRotation);
             globe.XRotation = 70;
             globe.AddXRotation(10);
-            Assert.Equal(80, globe.XRotation);
+            Assert.Equal(70, globe.XRotation);
+            globe.CenterLat = 80;
             globe.AddXRotation(-10);
-            Assert.Equal(80, globe.XRotation);
+            Assert.Equal(70, globe.XRotation);
         }
 
         [Fact]

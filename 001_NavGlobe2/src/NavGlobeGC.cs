@@ -78,6 +78,7 @@ namespace NavGlobe2
 
         protected bool bLoggerCreatedByMe;
         protected bool bUpdateBusy = false;
+        protected ulong gdiplusToken;
 
         /// Constructor
         /// Arguments to pass are:
@@ -103,7 +104,7 @@ namespace NavGlobe2
         private unsafe void Create(IntPtr handle, NavGlobe.ProjectionType type, NavGlobe.Logger* logger)
         {
             this.logger = logger;
-            Gdiplus.GdiplusStartup(out Gdiplus.gdiplusToken);
+            Gdiplus.GdiplusStartup(out gdiplusToken);
             globe = NavGlobe.global_Create(handle, type, logger);
 
             theCanvas.MouseDown += theCanvas_MouseDown;
@@ -136,11 +137,13 @@ namespace NavGlobe2
                 NavGlobe.dispose_Logger(logger, 1);
 
             // Clearing the pointer makes a second call skip the native dispose of the globe, but
-            // the logger pointer is not cleared and GDI+ shutdown runs again on every call.
+            // the logger pointer is not cleared.
             globe = null;
-            // GDI+ is shut down with the shared token as the last step, after the globe that draws
-            // with it has been disposed.
-            Gdiplus.GdiplusShutdown(Gdiplus.gdiplusToken);
+            // GDI+ is shut down with this wrapper's own token as the last step, after the globe
+            // that draws with it has been disposed; the token is cleared so it is shut down once.
+            if (gdiplusToken != 0)
+                Gdiplus.GdiplusShutdown(gdiplusToken);
+            gdiplusToken = 0;
         }
 
         /// Show the globe in its canvas
@@ -215,15 +218,14 @@ namespace NavGlobe2
             NavGlobe.global_AddScaleFactor(globe, value);
         }
 
-        /// Add a value to the x rotation, as long as the current
+        /// Add a value to the x rotation, as long as the resulting
         /// x rotation lies within the allowed range.
         /// You can also use the .XRotation property
         public unsafe void AddXRotation(double value)
         {
-            // The check uses the current rotation, not the result, so one large step from inside
-            // the range can move past MAX_X_ROT or MIN_X_ROT. Once the rotation reaches either
-            // bound exactly, further calls do nothing, even ones that would move back inside.
-            double x = XRotation;
+            // The check uses the result, with the same exclusive bounds as the XRotation setter, so
+            // no step moves past MAX_X_ROT or MIN_X_ROT and a step back inside is always taken.
+            double x = XRotation + value;
             if (x > MIN_X_ROT && x < MAX_X_ROT)
                 NavGlobe.global_AddXRotation(globe, value);
         }
@@ -301,13 +303,15 @@ namespace NavGlobe2
         /// Add a shapelayer given a .shp file path string.
         public unsafe int AddShapeLayer(string shpFile)
         {
-            // The path is copied as ANSI for the native call and the copy is never freed, so each
-            // layer load keeps that memory. Paths with characters outside the ANSI code page may
+            // The path is copied as ANSI for the native call and the copy is freed once the layer
+            // is loaded. Paths with characters outside the ANSI code page may
             // not survive the conversion.
             IntPtr ip = Marshal.StringToHGlobalAnsi(shpFile);
             // This overload always repaints after loading; use the bRepaint overload to batch
             // several loads.
-            return NavGlobe.global_AddShapeLayer(globe, (sbyte*)ip, true);
+            int layer = NavGlobe.global_AddShapeLayer(globe, (sbyte*)ip, true);
+            Marshal.FreeHGlobal(ip);
+            return layer;
         }
 
         /// Add a shapelayer given a .shp file path string.
@@ -315,7 +319,9 @@ namespace NavGlobe2
          [MarshalAs(UnmanagedType.U1)] bool bRepaint)
         {
             IntPtr ip = Marshal.StringToHGlobalAnsi(shpFile);
-            return NavGlobe.global_AddShapeLayer(globe, (sbyte*)ip, bRepaint);
+            int layer = NavGlobe.global_AddShapeLayer(globe, (sbyte*)ip, bRepaint);
+            Marshal.FreeHGlobal(ip);
+            return layer;
         }
 
         //---------------------------------------------------------
@@ -324,8 +330,10 @@ namespace NavGlobe2
         public unsafe int AddCityLayer(string shpFile)
         {
             IntPtr ip = Marshal.StringToHGlobalAnsi(shpFile);
-            // Same as AddShapeLayer: ANSI copy kept, repaint always on.
-            return NavGlobe.global_AddCityLayer(globe, (sbyte*)ip, true);
+            // Same as AddShapeLayer: ANSI copy freed after loading, repaint always on.
+            int layer = NavGlobe.global_AddCityLayer(globe, (sbyte*)ip, true);
+            Marshal.FreeHGlobal(ip);
+            return layer;
         }
 
         /// Add a city layer given a .shp file path string.
@@ -333,7 +341,9 @@ namespace NavGlobe2
          [MarshalAs(UnmanagedType.U1)] bool bRepaint)
         {
             IntPtr ip = Marshal.StringToHGlobalAnsi(shpFile);
-            return NavGlobe.global_AddCityLayer(globe, (sbyte*)ip, bRepaint);
+            int layer = NavGlobe.global_AddCityLayer(globe, (sbyte*)ip, bRepaint);
+            Marshal.FreeHGlobal(ip);
+            return layer;
         }
         //---------------------------------------------------------
 
@@ -341,8 +351,10 @@ namespace NavGlobe2
         public unsafe int AddPointsLayer(string csvFile)
         {
             IntPtr ip = Marshal.StringToHGlobalAnsi(csvFile);
-            // Same as AddShapeLayer: ANSI copy kept, repaint always on.
-            return NavGlobe.global_AddPointsLayer(globe, (sbyte*)ip, true);
+            // Same as AddShapeLayer: ANSI copy freed after loading, repaint always on.
+            int layer = NavGlobe.global_AddPointsLayer(globe, (sbyte*)ip, true);
+            Marshal.FreeHGlobal(ip);
+            return layer;
         }
 
         /// Add a points layer given a .csv file path string.
@@ -350,7 +362,9 @@ namespace NavGlobe2
          [MarshalAs(UnmanagedType.U1)] bool bRepaint)
         {
             IntPtr ip = Marshal.StringToHGlobalAnsi(csvFile);
-            return NavGlobe.global_AddPointsLayer(globe, (sbyte*)ip, bRepaint);
+            int layer = NavGlobe.global_AddPointsLayer(globe, (sbyte*)ip, bRepaint);
+            Marshal.FreeHGlobal(ip);
+            return layer;
         }
         //---------------------------------------------------------
 

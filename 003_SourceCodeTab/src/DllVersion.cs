@@ -24,11 +24,11 @@ namespace SourceCodeTab
             {
                 foreach (System.Reflection.AssemblyName refAssemblyName in assembly.GetReferencedAssemblies())
                 {
-                    // The first loaded assembly that references "Syncfusion.Core" is picked. Its
-                    // file date is used, not the referenced assembly's own.
+                    // The first loaded assembly that references "Syncfusion.Core" is found, and
+                    // the referenced assembly's own file date is used.
                     if (refAssemblyName.Name == "Syncfusion.Core")
                     {
-                        requiredAssembly = assembly;
+                        requiredAssembly = System.Reflection.Assembly.Load(refAssemblyName);
                         break;
                     }
                 }

@@ -33,8 +33,8 @@ namespace SourceCodeTab
 				object ret = ViewState["Height"];
 				if(ret == null)
 				{
-					// With no value in view state the height is 500. Render uses Height.Value as
-					// pixels, so a non-pixel unit would still be written out as "px".
+					// With no value in view state the height is 500 pixels. Render writes the
+					// height with its own unit.
 					return 500;
 				}
 				return (Unit) ret;
@@ -147,7 +147,7 @@ namespace SourceCodeTab
            
             // The div is opened here but never closed in this method, so the markup that follows
             // it ends up inside the div.
-            String str = "<div id='codediv' style='PADDING-LEFT: 25px;BORDER-RIGHT: gray 1px solid; BORDER-TOP: gray 1px solid; OVERFLOW: auto; BORDER-LEFT: gray 1px solid;  BORDER-BOTTOM: gray 1px solid; HEIGHT:" + Height.Value + "px'>";            
+            String str = "<div id='codediv' style='PADDING-LEFT: 25px;BORDER-RIGHT: gray 1px solid; BORDER-TOP: gray 1px solid; OVERFLOW: auto; BORDER-LEFT: gray 1px solid;  BORDER-BOTTOM: gray 1px solid; HEIGHT:" + Height + "'>";            
             newCell6.Text = str;
             newRow2.Cells.Add(newCell6);
             tablSourceMenu.Rows.Add(newRow2);

@@ -4,7 +4,6 @@ namespace NavGlobe2
 {
     public static class Gdiplus
     {
-        public static ulong gdiplusToken;
         static ulong started;
 
         public struct Pen
