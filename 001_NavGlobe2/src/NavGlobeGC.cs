@@ -520,10 +520,9 @@ namespace NavGlobe2
 
         /// Render text on the specified x and y position string[] version, 
         /// including ability to set a specified background brush. <br>
-        public void RenderTextXY(Point ptLL, Font font, Brush brush, Brush bkBrush, string[] text)
+        public void RenderTextXY(Point ptXY, Font font, Brush brush, Brush bkBrush, string[] text)
         {
-            // The parameter is named ptLL but is passed as XY, since the first flag is true.
-            RenderText(ptLL.X, ptLL.Y, font, brush, bkBrush, text, true, false);
+            RenderText(ptXY.X, ptXY.Y, font, brush, bkBrush, text, true, false);
         }
 
         /// Render text on the specified x and y position string version. <br>
@@ -534,9 +533,9 @@ namespace NavGlobe2
 
         /// Render text on the specified x and y position string version , 
         /// including ability to set a specified background brush. <br>
-        public void RenderTextXY(Point ptLL, Font font, Brush brush, Brush bkBrush, string text)
+        public void RenderTextXY(Point ptXY, Font font, Brush brush, Brush bkBrush, string text)
         {
-            RenderText(ptLL.X, ptLL.Y, font, brush, bkBrush, text, true, false);
+            RenderText(ptXY.X, ptXY.Y, font, brush, bkBrush, text, true, false);
         }
 
         /// Render text on the specified x and y position string[] version. <br>
@@ -566,9 +565,9 @@ namespace NavGlobe2
         }
 
         /// Render text on the specified x and y position string[] version. <br>
-        public void RenderTextLL(Point ptXY, Font font, Brush brush, string[] text)
+        public void RenderTextLL(Point ptLL, Font font, Brush brush, string[] text)
         {
-            RenderText(ptXY.X, ptXY.Y, font, brush, text, false, false);
+            RenderText(ptLL.X, ptLL.Y, font, brush, text, false, false);
         }
 
         /// Render text on the specified x and y position string[] version, 
@@ -579,9 +578,9 @@ namespace NavGlobe2
         }
 
         /// Render text on the specified x and y position string version. <br>
-        public void RenderTextLL(Point ptXY, Font font, Brush brush, string text)
+        public void RenderTextLL(Point ptLL, Font font, Brush brush, string text)
         {
-            RenderText(ptXY.X, ptXY.Y, font, brush, text, false, false);
+            RenderText(ptLL.X, ptLL.Y, font, brush, text, false, false);
         }
 
         /// Render text on the specified x and y position string version , 
@@ -625,10 +624,9 @@ namespace NavGlobe2
 
         /// Render text on the specified x and y position string[] version, 
         /// including ability to set a specified background brush. <br>
-        public void RenderTextDirectXY(Point ptLL, Font font, Brush brush, Brush bkBrush, string[] text)
+        public void RenderTextDirectXY(Point ptXY, Font font, Brush brush, Brush bkBrush, string[] text)
         {
-            // The parameter is named ptLL but is passed as XY, since the first flag is true.
-            RenderText(ptLL.X, ptLL.Y, font, brush, bkBrush, text, true, true);
+            RenderText(ptXY.X, ptXY.Y, font, brush, bkBrush, text, true, true);
         }
 
         /// Render text on the specified x and y position string version. <br>
@@ -639,9 +637,9 @@ namespace NavGlobe2
 
         /// Render text on the specified x and y position string version , 
         /// including ability to set a specified background brush. <br>
-        public void RenderTextDirectXY(Point ptLL, Font font, Brush brush, Brush bkBrush, string text)
+        public void RenderTextDirectXY(Point ptXY, Font font, Brush brush, Brush bkBrush, string text)
         {
-            RenderText(ptLL.X, ptLL.Y, font, brush, bkBrush, text, true, true);
+            RenderText(ptXY.X, ptXY.Y, font, brush, bkBrush, text, true, true);
         }
 
         /// Render text on the specified x and y position string[] version. <br>
@@ -671,9 +669,9 @@ namespace NavGlobe2
         }
 
         /// Render text on the specified x and y position string[] version. <br>
-        public void RenderTextDirectLL(Point ptXY, Font font, Brush brush, string[] text)
+        public void RenderTextDirectLL(Point ptLL, Font font, Brush brush, string[] text)
         {
-            RenderText(ptXY.X, ptXY.Y, font, brush, text, false, true);
+            RenderText(ptLL.X, ptLL.Y, font, brush, text, false, true);
         }
 
         /// Render text on the specified x and y position string[] version, 
@@ -684,9 +682,9 @@ namespace NavGlobe2
         }
 
         /// Render text on the specified x and y position string version. <br>
-        public void RenderTextDirectLL(Point ptXY, Font font, Brush brush, string text)
+        public void RenderTextDirectLL(Point ptLL, Font font, Brush brush, string text)
         {
-            RenderText(ptXY.X, ptXY.Y, font, brush, text, false, true);
+            RenderText(ptLL.X, ptLL.Y, font, brush, text, false, true);
         }
 
         /// Render text on the specified x and y position string version , 
