@@ -89,13 +89,11 @@ namespace NavGlobe2
             // The logger is supplied by the caller, so this wrapper does not own it and must not
             // dispose it.
             bLoggerCreatedByMe = false;
-            IntPtr handle;
 
             this.theCanvas = theCanvas;
             // Reading Handle forces the window handle to be created, so the native globe always
             // receives a live window to draw into.
-            handle = (theCanvas.Handle);
-            Create(handle, (NavGlobe.ProjectionType)type, logger);
+            Create(theCanvas.Handle, (NavGlobe.ProjectionType)type, logger);
 
         }
 
@@ -156,9 +154,9 @@ namespace NavGlobe2
         public unsafe void SetTexturePath(string texturePath)
         {
             // The string is copied into unmanaged memory that is never freed here.
-            IntPtr dd = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(texturePath);
+            IntPtr pathCopy = Marshal.StringToHGlobalUni(texturePath);
 
-            NavGlobe.global_SetTexturePath(globe, (char*)dd);
+            NavGlobe.global_SetTexturePath(globe, (char*)pathCopy);
         }
 
         /// Get the current texture path
@@ -177,10 +175,7 @@ namespace NavGlobe2
             {
                 // The globe counts as started only when it exists and its ilService field is
                 // non-zero; after Dispose this is always false.
-                if (globe != null && globe->ilService != 0)
-                    return true;
-                else
-                    return false;
+                return globe != null && globe->ilService != 0;
             }
         }
 
@@ -396,19 +391,14 @@ namespace NavGlobe2
         /// get a layer pointer given a layer number
         public unsafe Layer GetLayer(int layerNum)
         {
-            NavGlobe.Layer* layer;
-            NavGlobe.LayerType lyType;
-
             // Reads lyManager straight from the native globe, so this fails after Dispose. An
             // out-of-range layer number gives null from the native side and is returned as null.
-            layer = NavGlobe.globe_GetLayer(globe->lyManager, layerNum);
+            NavGlobe.Layer* layer = NavGlobe.globe_GetLayer(globe->lyManager, layerNum);
             if (layer == null) return null;
 
             // The native layer's real type picks the managed wrapper, so the pointer cast below
             // always matches the object.
-            lyType = NavGlobe.dynamicLayerCast(layer);
-
-            switch (lyType)
+            switch (NavGlobe.dynamicLayerCast(layer))
             {
                 case NavGlobe.LayerType.LayerTypeShape:
                     return new ShapeLayer((NavGlobe.ShapeLayer*)layer);
@@ -767,8 +757,8 @@ namespace NavGlobe2
             set
             {
                 // Same conversion as SetTexturePath: unmanaged copy of the string.
-                IntPtr dd = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(value);
-                NavGlobe.global_SetTexturePath(globe, (char*)dd);
+                IntPtr pathCopy = Marshal.StringToHGlobalUni(value);
+                NavGlobe.global_SetTexturePath(globe, (char*)pathCopy);
             }
         }
 
@@ -909,13 +899,12 @@ namespace NavGlobe2
             get
             {
                 // Only Spherical counts as 3D; any other projection reads as false.
-                return (globe->projtype == NavGlobe.ProjectionType.Spherical) ? true : false;
+                return globe->projtype == NavGlobe.ProjectionType.Spherical;
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                NavGlobe.ProjectionType m = (value == false) ? NavGlobe.ProjectionType.Cartesian : NavGlobe.ProjectionType.Spherical;
-                NavGlobe.global_SetModel3D(globe, m);
+                NavGlobe.global_SetModel3D(globe, value ? NavGlobe.ProjectionType.Spherical : NavGlobe.ProjectionType.Cartesian);
             }
         }
 
@@ -932,7 +921,7 @@ namespace NavGlobe2
             {
                 // Suspend and resume go to the native globe; whether nested calls are counted is
                 // up to the engine.
-                if (value == true)
+                if (value)
                     NavGlobe.global_SuspendPaint(globe);
                 else
                     NavGlobe.global_ResumePaint(globe);
@@ -962,10 +951,7 @@ namespace NavGlobe2
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                if (globe->textureEnabled)
-                    return true;
-                else
-                    return false;
+                return globe->textureEnabled;
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
