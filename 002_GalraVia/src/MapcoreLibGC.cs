@@ -27,18 +27,16 @@ namespace GalraVia
             {
                 return;
             }
-            MapcoreLib* mapcoreLibPointer = this.m_pMapcoreLib;
-            if (mapcoreLibPointer != null)
+            if (this.m_pMapcoreLib != null)
             {
-                Module1.cxy(mapcoreLibPointer, 1u);
+                Module1.cxy(this.m_pMapcoreLib, 1u);
             }
             // Pointers are cleared after release so a second pass never frees the same object
             // again.
             this.m_pMapcoreLib = null;
-            Logger* loggerPointer = this.m_pLogger;
-            if (loggerPointer != null)
+            if (this.m_pLogger != null)
             {
-                Module1.cxz(loggerPointer, 1u);
+                Module1.cxz(this.m_pLogger, 1u);
             }
             this.m_pLogger = null;
         }
@@ -102,7 +100,7 @@ namespace GalraVia
             IntPtr mem2 = Marshal.StringToHGlobalUni(filename);
             // Both strings are freed right after the call, so the native side must copy them if it
             // needs them later.
-            Module1.djx(this.m_pMapcoreLib, (Char*) (void*) mem1, (Char*) (void*) mem2);
+            Module1.djx(this.m_pMapcoreLib, (Char*) mem1, (Char*) mem2);
             Marshal.FreeHGlobal(mem1);
             Marshal.FreeHGlobal(mem2);
         }
@@ -123,7 +121,7 @@ namespace GalraVia
         public unsafe bool LoadColorScheme(string filePath, bool night)
         {
             IntPtr mem = Marshal.StringToHGlobalUni(filePath);
-            bool ret = Module1.dku(this.m_pMapcoreLib, (Char*) (void*) mem, night);
+            bool ret = Module1.dku(this.m_pMapcoreLib, (Char*) mem, night);
             Marshal.FreeHGlobal(mem);
             return ret;
         }
@@ -184,7 +182,7 @@ namespace GalraVia
             IntPtr mem2 = Marshal.StringToHGlobalUni(desc);
             IntPtr mem3 = Marshal.StringToHGlobalAnsi(image);
             // The returned bool is the native engine's result and is passed back unchanged.
-            bool ret = Module1.dkj(this.m_pMapcoreLib, (SByte*) (void*) mem1, lng, lat, (Char*) (void*) mem2, (SByte*) (void*) mem3, alpha);
+            bool ret = Module1.dkj(this.m_pMapcoreLib, (SByte*) mem1, lng, lat, (Char*) mem2, (SByte*) mem3, alpha);
             Marshal.FreeHGlobal(mem1);
             Marshal.FreeHGlobal(mem2);
             Marshal.FreeHGlobal(mem3);
@@ -195,7 +193,7 @@ namespace GalraVia
             IntPtr mem1 = Marshal.StringToHGlobalAnsi(id);
             IntPtr mem2 = Marshal.StringToHGlobalUni(desc);
             IntPtr mem3 = Marshal.StringToHGlobalAnsi(image);
-            bool ret = Module1.dkk(this.m_pMapcoreLib, (SByte*) (void*) mem1, x, y, (Char*) (void*) mem2, (SByte*) (void*) mem3, alpha);
+            bool ret = Module1.dkk(this.m_pMapcoreLib, (SByte*) mem1, x, y, (Char*) mem2, (SByte*) mem3, alpha);
             Marshal.FreeHGlobal(mem1);
             Marshal.FreeHGlobal(mem2);
             Marshal.FreeHGlobal(mem3);
@@ -204,14 +202,14 @@ namespace GalraVia
         public unsafe bool ShowIconDesc(string id, bool bShowIt)
         {
             IntPtr mem = Marshal.StringToHGlobalAnsi(id);
-            bool ret = Module1.dkl(this.m_pMapcoreLib, (SByte*) (void*) mem, bShowIt);
+            bool ret = Module1.dkl(this.m_pMapcoreLib, (SByte*) mem, bShowIt);
             Marshal.FreeHGlobal(mem);
             return ret;
         }
         public unsafe bool RemoveIcon(string id)
         {
             IntPtr mem = Marshal.StringToHGlobalAnsi(id);
-            bool ret = Module1.dkm(this.m_pMapcoreLib, (SByte*) (void*) mem);
+            bool ret = Module1.dkm(this.m_pMapcoreLib, (SByte*) mem);
             Marshal.FreeHGlobal(mem);
             return ret;
         }
@@ -259,7 +257,7 @@ namespace GalraVia
         public unsafe MapcoreIconGC IconOfId(string id)
         {
             IntPtr mem = Marshal.StringToHGlobalAnsi(id);
-            MapcoreIcon* pIcon = Module1.dkp(this.m_pMapcoreLib, (SByte*) (void*) mem);
+            MapcoreIcon* pIcon = Module1.dkp(this.m_pMapcoreLib, (SByte*) mem);
             Marshal.FreeHGlobal(mem);
             if (pIcon != null)
             {
@@ -276,7 +274,7 @@ namespace GalraVia
         public unsafe bool RegisterCapturedJourney(string filename)
         {
             IntPtr mem = Marshal.StringToHGlobalAnsi(filename);
-            bool ret = Module1.dkv(this.m_pMapcoreLib, (SByte*) (void*) mem);
+            bool ret = Module1.dkv(this.m_pMapcoreLib, (SByte*) mem);
             Marshal.FreeHGlobal(mem);
             return ret;
         }
@@ -291,14 +289,13 @@ namespace GalraVia
 
         public unsafe string DecodeJCLog(string filename, string sep1, string sep2, double divisor)
         {
-            string names = null;
             IntPtr memfilename = Marshal.StringToHGlobalAnsi(filename);
             IntPtr memsep1 = Marshal.StringToHGlobalAnsi(sep1);
             IntPtr memsep2 = Marshal.StringToHGlobalAnsi(sep2);
             // The three path and separator strings go down as ANSI while map file paths go down as
             // UTF-16; each buffer is freed right after the call, so the native side must not keep
             // these pointers.
-            DecodedLogBuffer* ret = Module1.dkz(this.m_pMapcoreLib, (SByte*) (void*) memfilename, (SByte*) (void*) memsep1, (SByte*) (void*) memsep2, divisor);
+            DecodedLogBuffer* ret = Module1.dkz(this.m_pMapcoreLib, (SByte*) memfilename, (SByte*) memsep1, (SByte*) memsep2, divisor);
             Marshal.FreeHGlobal(memfilename);
             Marshal.FreeHGlobal(memsep1);
             Marshal.FreeHGlobal(memsep2);
@@ -309,7 +306,7 @@ namespace GalraVia
             }
             // The decoded text is copied into a managed string before the native buffer is
             // released on the next line; reversing the two would read freed memory.
-            names = new string(Module1.diq(ret));
+            string names = new string(Module1.diq(ret));
             Module1.cya(ret, 1u);
             return names;
         }
