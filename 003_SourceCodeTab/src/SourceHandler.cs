@@ -50,8 +50,7 @@ namespace SourceCodeTab
                 line = newReader.ReadLine();
                 if (line != null)
                 {
-                    string[] arr = null;
-                    arr = line.Split('=');
+                    string[] arr = line.Split('=');
                     switch (arr[0].ToLower())
                     {
                         case "ajax":
@@ -141,7 +140,7 @@ namespace SourceCodeTab
             {
                 // Errors are returned as text appended to whatever was built so far, with HTTP
                 // status 200.
-                strHtmlFile += exc.Message.ToString();
+                strHtmlFile += exc.Message;
             }
             context.Response.Write(strHtmlFile);
         }

@@ -175,10 +175,9 @@ namespace SourceCodeTab
                 line = newReader.ReadLine();
                 if (line != null)
                 {
-                    string[] arr = null;
                     // A line without '=' makes arr[1] throw for the matched keys. The value is
                     // also cut at the first '=' only when a second '=' follows.
-                    arr = line.Split('=');
+                    string[] arr = line.Split('=');
                     switch (arr[0].ToLower())
                     {
                         case "useglobalstylesheet":
@@ -187,10 +186,10 @@ namespace SourceCodeTab
                             this.useGlobalStyles = Convert.ToBoolean(arr[1]);
                             break;
                         case "mode":
-                            mode = arr[1].ToString();
+                            mode = arr[1];
                             break;
                         case "sampleresvirtualdirname":
-                            this.resourcePrefix = arr[1].ToString();
+                            this.resourcePrefix = arr[1];
                             break;
                     }
                 }
